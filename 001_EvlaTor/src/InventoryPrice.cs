@@ -1,0 +1,42 @@
+using System;
+
+namespace EvlaTor
+{
+    /// <summary>
+    /// Builds tab-separated inventory price-upload text: one header row followed by lines from
+    /// BuildLine.
+    /// </summary>
+    public class InventoryPrice
+    {
+        private string templateHeader;
+        public string TemplateHeader
+        {
+            get { return templateHeader; }
+            // Ignores the assigned value and always stores the fixed header; until the setter is
+            // called, the property returns null.
+            set { templateHeader = Header(); }
+        }
+
+        public string Header()
+        {
+            return "sku\tprice\tquantity";
+        }
+
+        /// <summary>
+        /// Returns an empty string for a null or empty sku so callers can append the result
+        /// unconditionally.
+        /// </summary>
+        public string BuildLine(string sku, double price, int quantity)
+        {
+            string lineRequest = string.Empty;
+            if (sku != null && sku.Equals(string.Empty) == false)
+            {
+                // Each line begins with a carriage return, not a line feed, so it follows the
+                // previous text. "N2" is culture-dependent and groups thousands: 1234.5 gives
+                // "1,234.50" under en-US.
+                lineRequest = String.Format("\r{0}\t{1}\t{2}", sku, price.ToString("N2"), quantity);
+            }
+            return lineRequest;
+        }
+    }
+}

@@ -1,0 +1,262 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+using System.IO;
+using System.Threading;
+
+namespace MelreLio
+{
+    public class DatabaseInstaller
+    {
+        /// <summary>
+        /// This is captured at construction, and scripts are read from path\dbo\&lt;objectName&gt;.
+        /// </summary>
+        string path = Directory.GetCurrentDirectory();
+        /// <summary>
+        /// Both USE builders share this buffer and clear it before each use.
+        /// </summary>
+        StringBuilder querie = new StringBuilder();
+        private string message;
+
+        public string Message
+        {
+            get { return message; }
+            set { message = value; }
+        }
+
+        public void BuildTablesProcs(string connString)
+        {
+            // Table scripts run only when the database is found; procedure scripts run either way.
+            if (CheckDatabaseExist(connString))
+            {
+                DbObject("Tables", connString);
+            }
+
+            DbObject("StoredProcedures", connString);
+
+        }
+
+        public string UseMasterQuery()
+        {
+            querie.Clear();
+            querie.Append("USE master;");
+            return querie.ToString();
+        }
+
+        public string UseMelreLio()
+        {
+            querie.Clear();
+            querie.Append("USE MelreLio;");
+            return querie.ToString();
+        }
+
+        public bool CheckDataBase(string connString)
+        {
+            RunScript(connString, UseMasterQuery());
+            return CheckDatabaseExist(connString);
+        }
+
+        public bool CheckTables(string connString)
+        {
+            return CheckTableExist(connString);
+        }
+
+        public bool CheckProcs(string connString)
+        {
+            return CheckProcExist (connString, "");
+        }
+
+        public bool DbObject(string objectName, string connString)
+        {
+            string folder = path + string.Format("\\dbo\\{0}", objectName);
+
+            bool isValid = true;
+            bool flag = false;
+
+            if (Directory.Exists(folder))
+            {
+                var di = new DirectoryInfo(folder);
+                var files = di.GetFiles("*.sql");
+
+                for (int i = 0; i < files.Count(); i++)
+                {
+                    // Each file waits one second first, so ten scripts take at least ten seconds.
+                    Thread.Sleep(1000);
+
+                    string query = File.ReadAllText(folder + "\\" + files[i].ToString());
+                    RunScript(connString, query);
+
+                    // The script has already run once; if no procedure is named exactly as the
+                    // file, extension included, it runs a second time.
+                    if (!CheckProcExist(connString,files[i].ToString()))
+                    {
+                        isValid = RunScript(connString, query);
+                    }
+                    // isValid starts true and flag never resets, so the method returns true once
+                    // the folder holds any .sql file.
+                    if (isValid)
+                    {
+                        flag = true;
+                    }
+                }
+            }
+            return flag;
+        }
+
+        /// <summary>
+        /// Any connection or query error yields false, the same result as a missing database.
+        /// </summary>
+        private bool CheckDatabaseExist(string connString)
+        {
+            bool dbExists = false;
+            // This USE runs on its own connection, so it does not set the database for the query
+            // below.
+            RunScript(connString, UseMelreLio());
+            using (SqlConnection conn = new SqlConnection(connString))
+            {
+                try
+                {
+                    conn.Open();
+                    SqlCommand cmd = new SqlCommand("SELECT name FROM sys.databases WHERE name = 'MelreLio'", conn);
+                    SqlDataReader reader = cmd.ExecuteReader();
+
+                    if (reader.Read())
+                    {
+                        dbExists = true;
+                    }
+                    else
+                    {
+                        dbExists = false;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return dbExists;
+        }
+
+        private bool CheckTableExist(string connString)
+        {
+            bool tableExists = false;
+            using (SqlConnection conn = new SqlConnection(connString))
+            {
+                try
+                {
+                    conn.Open();
+                    SqlCommand cmd = new SqlCommand("Select DISTINCT(name) FROM sys.Tables WHERE name = 'PricerFile'", conn);
+                    SqlDataReader reader = cmd.ExecuteReader();
+
+                    if (reader.Read())
+                    {
+                        tableExists = true;
+                    }
+                    else
+                    {
+                        tableExists = false;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return tableExists;
+        }
+
+        public bool DbObjectExists(string objectName, string connString)
+        {
+            string folder = path + string.Format("\\dbo\\{0}", objectName);
+            bool isValid = true;
+            int i = 0;
+            if (Directory.Exists(folder))
+            {
+                var di = new DirectoryInfo(folder);
+                var files = di.GetFiles("*.sql");
+
+                for (int k = 0; k < files.Count(); k++)
+                {
+                    // The text before the first dot is taken as the procedure name: "GetPrice.sql"
+                    // gives "GetPrice".
+                    var objName = files[k].ToString().Split('.');
+
+                    if (CheckProcExist(connString, objName[0].ToString()))
+                    {
+                        isValid = true;
+                        i++;
+                    }
+
+                }
+            }
+            // Message holds the count of procedures found, or "0" when the folder is missing; the
+            // return value is always true.
+            Message = i.ToString();
+            return isValid;
+        }
+
+        private bool CheckProcExist(string connString, string procName)
+        {
+            bool procExists = false;
+            using (SqlConnection conn = new SqlConnection(connString))
+            {
+                try
+                {
+                    conn.Open();
+                    SqlCommand cmd = new SqlCommand("select * from sys.objects where type = 'p' and name = @name", conn);
+                    // A null name is sent as DBNull, and name = NULL matches no row, so the check
+                    // returns false.
+                    cmd.Parameters.AddWithValue("@name", (object)procName ?? DBNull.Value);
+                    SqlDataReader reader = cmd.ExecuteReader();
+
+                    if (reader.Read())
+                    {
+                        procExists = true;
+                    }
+                    else
+                    {
+                        procExists = false;
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+            return procExists;
+        }
+
+        public bool RunScript(string connString, string query)
+        {
+            bool flag = false;
+            using (SqlConnection conn = new SqlConnection(connString))
+            {
+                try
+                {
+                    conn.Open();
+                    SqlCommand cmd = new SqlCommand(query, conn);
+                    // SQL Server rejects GO, which is a client-side batch separator, so each
+                    // script file must hold a single batch.
+                    cmd.ExecuteNonQuery();
+                    if (conn.State == ConnectionState.Open)
+                    {
+                        flag = true;
+                    }
+                    else
+                    {
+                        flag = false;
+                    }
+
+                    cmd.Dispose();
+                    conn.Close();
+                    conn.Dispose();
+                }
+                catch (Exception)
+                {
+                    flag = false;
+                }
+
+            }
+            return flag;
+        }
+    }
+}
