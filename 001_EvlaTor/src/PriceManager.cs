@@ -28,8 +28,8 @@ namespace EvlaTor
         private TeltanexService.ProductType pty = new TeltanexService.ProductType();
         private TeltanexService.RegistrationType krt = new TeltanexService.RegistrationType();
         private TeltanexService.LicenseType lt = new TeltanexService.LicenseType();
-       public static string serviceURL = string.Empty;
-        public static string MWSAuthToken = string.Empty;
+       public static string serviceURL = InitSettings.ServiceURL;
+        public static string MWSAuthToken = InitSettings.MwsAuth;
         private List<Tables> tables = new List<Tables>();
         private List<MyPrice> myprices = new List<MyPrice>();
         private List<TheirPrice> theirprices = new List<TheirPrice>();
@@ -1281,6 +1281,17 @@ namespace EvlaTor
             request.ASINList = asinList;
 
             var xmlReturned = string.Empty;
+            try
+            {
+                response = webProduct.GetCompetitivePricingForASIN(request);
+                xmlReturned = response.ToXML();
+                tempDoc = xmlReturned;
+            }
+            catch (Exception e)
+            {
+                WarningMessage = e.Message;
+                Logger.Log(e);
+            }
         }
 
 
