@@ -70,7 +70,7 @@ namespace MelreLio
 
         public bool DbObject(string objectName, string connString)
         {
-            string folder = path + string.Format("\\dbo\\{0}", objectName);
+            string folder = Path.Combine(path, "dbo", objectName);
 
             bool isValid = true;
             bool flag = false;
@@ -85,12 +85,12 @@ namespace MelreLio
                     // Each file waits one second first, so ten scripts take at least ten seconds.
                     Thread.Sleep(1000);
 
-                    string query = File.ReadAllText(folder + "\\" + files[i].ToString());
+                    string query = File.ReadAllText(Path.Combine(folder, files[i].Name));
                     RunScript(connString, query);
 
                     // The script has already run once; if no procedure is named exactly as the
                     // file, extension included, it runs a second time.
-                    if (!CheckProcExist(connString,files[i].ToString()))
+                    if (!CheckProcExist(connString,files[i].Name))
                     {
                         isValid = RunScript(connString, query);
                     }
@@ -167,7 +167,7 @@ namespace MelreLio
 
         public bool DbObjectExists(string objectName, string connString)
         {
-            string folder = path + string.Format("\\dbo\\{0}", objectName);
+            string folder = Path.Combine(path, "dbo", objectName);
             bool isValid = true;
             int i = 0;
             if (Directory.Exists(folder))
@@ -179,7 +179,7 @@ namespace MelreLio
                 {
                     // The text before the first dot is taken as the procedure name: "GetPrice.sql"
                     // gives "GetPrice".
-                    var objName = files[k].ToString().Split('.');
+                    var objName = files[k].Name.Split('.');
 
                     if (CheckProcExist(connString, objName[0].ToString()))
                     {

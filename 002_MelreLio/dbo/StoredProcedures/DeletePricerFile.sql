@@ -1,0 +1,5 @@
+CREATE PROCEDURE [dbo].[DeletePricerFile]
+AS
+BEGIN
+    DELETE FROM [dbo].[PricerFile];
+END

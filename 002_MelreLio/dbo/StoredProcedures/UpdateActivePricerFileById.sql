@@ -1,0 +1,6 @@
+CREATE PROCEDURE [dbo].[UpdateActivePricerFileById]
+    @ID BIGINT
+AS
+BEGIN
+    UPDATE [dbo].[PricerFile] SET [active] = 1 WHERE [Id] = @ID;
+END

@@ -1,0 +1,22 @@
+CREATE TABLE [dbo].[PricerFile] (
+    [Id] BIGINT IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [MerchantId] NVARCHAR(100) NULL,
+    [SKU] NVARCHAR(60) NULL,
+    [ASIN] NVARCHAR(80) NULL,
+    [UPC] NVARCHAR(60) NULL,
+    [MinPrice] MONEY NULL,
+    [MaxPrice] MONEY NULL,
+    [TheirMinPrice] MONEY NULL,
+    [TheirMaxPrice] MONEY NULL,
+    [MapPrice] MONEY NULL,
+    [Price] MONEY NULL,
+    [Quantity] INT NULL,
+    [SellingVenue] NVARCHAR(60) NULL,
+    [ChangeDate] DATETIME NOT NULL DEFAULT (GETDATE()),
+    [CreateDate] DATETIME NOT NULL DEFAULT (GETDATE()),
+    [ShippingWeight] FLOAT NULL,
+    [UnitofShippingWeight] NVARCHAR(60) NULL,
+    [CompetitorCount] INT NULL,
+    [Title] NVARCHAR(455) NULL,
+    [active] BIT NOT NULL DEFAULT (1)
+);
