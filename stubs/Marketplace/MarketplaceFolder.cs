@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security;
+using System.Text;
 using MarketplaceWebServiceProducts.Model;
 
 namespace MarketplaceWebServiceProducts
@@ -122,16 +123,20 @@ namespace MarketplaceWebServiceProducts
                    Money("Shipping", currency, offer.Amount("Shipping"));
         }
 
-        /// <summary>Opens one result element of a product call with the product's identifiers.</summary>
-        public static string ProductStart(string operation, string marketplaceId, string asin)
+        /// <summary>
+        /// A product call's document: one result element for each ASIN, holding the product's
+        /// identifiers and what the call answers for it.
+        /// </summary>
+        public static string Document(string operation, string marketplaceId, List<string> asins, Func<string, string> product)
         {
-            return "<" + operation + "Result ASIN=\"" + SecurityElement.Escape(asin) + "\" status=\"Success\"><Product><Identifiers><MarketplaceASIN>" +
-                   Element("MarketplaceId", marketplaceId) + Element("ASIN", asin) + "</MarketplaceASIN></Identifiers>";
-        }
-
-        public static string ProductEnd(string operation)
-        {
-            return "</Product></" + operation + "Result>";
+            var xml = new StringBuilder("<" + operation + "Response>");
+            foreach (string asin in asins)
+            {
+                xml.Append("<" + operation + "Result ASIN=\"" + SecurityElement.Escape(asin) + "\" status=\"Success\"><Product><Identifiers><MarketplaceASIN>" +
+                           Element("MarketplaceId", marketplaceId) + Element("ASIN", asin) + "</MarketplaceASIN></Identifiers>" +
+                           product(asin) + "</Product></" + operation + "Result>");
+            }
+            return xml.Append("</" + operation + "Response>").ToString();
         }
     }
 }

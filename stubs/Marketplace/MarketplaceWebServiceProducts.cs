@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using MarketplaceWebServiceProducts.Model;
 
 namespace MarketplaceWebServiceProducts
@@ -29,73 +28,65 @@ namespace MarketplaceWebServiceProducts
         public GetLowestOfferListingsForASINResponse GetLowestOfferListingsForASIN(GetLowestOfferListingsForASINRequest request)
         {
             const string operation = "GetLowestOfferListingsForASIN";
-            var response = new GetLowestOfferListingsForASINResponse { ResponseHeaderMetadata = MarketplaceFolder.Metadata(operation) };
+            ResponseHeaderMetadata metadata = MarketplaceFolder.Metadata(operation);
             List<Offer> offers = marketplace.ReadOffers();
-            var xml = new StringBuilder("<" + operation + "Response>");
-            foreach (string asin in request.ASINList.ASIN)
+            return new GetLowestOfferListingsForASINResponse
             {
-                xml.Append(MarketplaceFolder.ProductStart(operation, request.MarketplaceId, asin) + "<LowestOfferListings>");
-                foreach (Offer offer in offers.Where(o => o["ASIN"] == asin && !(request.ExcludeMe && o["SellerId"] == request.SellerId))
-                             .OrderBy(o => o.LandedPrice))
-                {
-                    xml.Append("<LowestOfferListing><Qualifiers>" +
-                               MarketplaceFolder.Element("ItemCondition", offer["ItemCondition"]) +
-                               MarketplaceFolder.Element("FulfillmentChannel", offer["FulfillmentChannel"]) +
-                               MarketplaceFolder.Element("ShipsDomestically", "True") +
-                               "<ShippingTime>" + MarketplaceFolder.Element("Max", offer["ShippingTime"]) + "</ShippingTime>" +
-                               MarketplaceFolder.Element("SellerPositiveFeedbackRating", offer["SellerPositiveFeedbackRating"]) +
-                               "</Qualifiers>" + MarketplaceFolder.Element("SellerFeedbackCount", offer["SellerFeedbackCount"]) +
-                               "<Price>" + MarketplaceFolder.Prices(offer) + "</Price></LowestOfferListing>");
-                }
-                xml.Append("</LowestOfferListings>" + MarketplaceFolder.ProductEnd(operation));
-            }
-            response.Xml = xml.Append("</" + operation + "Response>").ToString();
-            return response;
+                ResponseHeaderMetadata = metadata,
+                Xml = MarketplaceFolder.Document(operation, request.MarketplaceId, request.ASINList.ASIN, asin =>
+                    "<LowestOfferListings>" + string.Concat(offers
+                        .Where(o => o["ASIN"] == asin && !(request.ExcludeMe && o["SellerId"] == request.SellerId))
+                        .OrderBy(o => o.LandedPrice)
+                        .Select(o => "<LowestOfferListing><Qualifiers>" +
+                                     MarketplaceFolder.Element("ItemCondition", o["ItemCondition"]) +
+                                     MarketplaceFolder.Element("FulfillmentChannel", o["FulfillmentChannel"]) +
+                                     MarketplaceFolder.Element("ShipsDomestically", "True") +
+                                     "<ShippingTime>" + MarketplaceFolder.Element("Max", o["ShippingTime"]) + "</ShippingTime>" +
+                                     MarketplaceFolder.Element("SellerPositiveFeedbackRating", o["SellerPositiveFeedbackRating"]) +
+                                     "</Qualifiers>" + MarketplaceFolder.Element("SellerFeedbackCount", o["SellerFeedbackCount"]) +
+                                     "<Price>" + MarketplaceFolder.Prices(o) + "</Price></LowestOfferListing>")) +
+                    "</LowestOfferListings>")
+            };
         }
 
         /// <summary>The caller's own offers for each ASIN; an ASIN without one gets no Offer.</summary>
         public GetMyPriceForASINResponse GetMyPriceForASIN(GetMyPriceForASINRequest request)
         {
             const string operation = "GetMyPriceForASIN";
-            var response = new GetMyPriceForASINResponse { ResponseHeaderMetadata = MarketplaceFolder.Metadata(operation) };
+            ResponseHeaderMetadata metadata = MarketplaceFolder.Metadata(operation);
             List<Offer> offers = marketplace.ReadOffers();
-            var xml = new StringBuilder("<" + operation + "Response>");
-            foreach (string asin in request.ASINList.ASIN)
+            return new GetMyPriceForASINResponse
             {
-                xml.Append(MarketplaceFolder.ProductStart(operation, request.MarketplaceId, asin) + "<Offers>");
-                foreach (Offer offer in offers.Where(o => o["ASIN"] == asin && o["SellerId"] == request.SellerId))
-                {
-                    xml.Append("<Offer><BuyingPrice>" + MarketplaceFolder.Prices(offer) + "</BuyingPrice>" +
-                               MarketplaceFolder.Element("SellerId", offer["SellerId"]) +
-                               MarketplaceFolder.Element("SellerSKU", offer["SKU"]) + "</Offer>");
-                }
-                xml.Append("</Offers>" + MarketplaceFolder.ProductEnd(operation));
-            }
-            response.Xml = xml.Append("</" + operation + "Response>").ToString();
-            return response;
+                ResponseHeaderMetadata = metadata,
+                Xml = MarketplaceFolder.Document(operation, request.MarketplaceId, request.ASINList.ASIN, asin =>
+                    "<Offers>" + string.Concat(offers
+                        .Where(o => o["ASIN"] == asin && o["SellerId"] == request.SellerId)
+                        .Select(o => "<Offer><BuyingPrice>" + MarketplaceFolder.Prices(o) + "</BuyingPrice>" +
+                                     MarketplaceFolder.Element("SellerId", o["SellerId"]) +
+                                     MarketplaceFolder.Element("SellerSKU", o["SKU"]) + "</Offer>")) +
+                    "</Offers>")
+            };
         }
 
         /// <summary>Each ASIN's lowest landed price among all its offers, and how many offers it has.</summary>
         public GetCompetitivePricingForASINResponse GetCompetitivePricingForASIN(GetCompetitivePricingForASINRequest request)
         {
             const string operation = "GetCompetitivePricingForASIN";
-            var response = new GetCompetitivePricingForASINResponse { ResponseHeaderMetadata = MarketplaceFolder.Metadata(operation) };
+            ResponseHeaderMetadata metadata = MarketplaceFolder.Metadata(operation);
             List<Offer> offers = marketplace.ReadOffers();
-            var xml = new StringBuilder("<" + operation + "Response>");
-            foreach (string asin in request.ASINList.ASIN)
+            return new GetCompetitivePricingForASINResponse
             {
-                List<Offer> listed = offers.Where(o => o["ASIN"] == asin).OrderBy(o => o.LandedPrice).ToList();
-                xml.Append(MarketplaceFolder.ProductStart(operation, request.MarketplaceId, asin) + "<CompetitivePricing><CompetitivePrices>");
-                if (listed.Count > 0)
+                ResponseHeaderMetadata = metadata,
+                Xml = MarketplaceFolder.Document(operation, request.MarketplaceId, request.ASINList.ASIN, asin =>
                 {
-                    xml.Append("<CompetitivePrice><Price>" + MarketplaceFolder.Prices(listed[0]) + "</Price></CompetitivePrice>");
-                }
-                xml.Append("</CompetitivePrices><NumberOfOfferListings>" +
+                    List<Offer> listed = offers.Where(o => o["ASIN"] == asin).OrderBy(o => o.LandedPrice).ToList();
+                    return "<CompetitivePricing><CompetitivePrices>" +
+                           (listed.Count > 0 ? "<CompetitivePrice><Price>" + MarketplaceFolder.Prices(listed[0]) + "</Price></CompetitivePrice>" : "") +
+                           "</CompetitivePrices><NumberOfOfferListings>" +
                            MarketplaceFolder.Element("OfferListingCount", listed.Count.ToString()) +
-                           "</NumberOfOfferListings></CompetitivePricing>" + MarketplaceFolder.ProductEnd(operation));
-            }
-            response.Xml = xml.Append("</" + operation + "Response>").ToString();
-            return response;
+                           "</NumberOfOfferListings></CompetitivePricing>";
+                })
+            };
         }
 
         /// <summary>GREEN while the marketplace folder's offers.txt can be read, RED otherwise.</summary>
