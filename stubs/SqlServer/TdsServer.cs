@@ -21,31 +21,24 @@ namespace SqlServer
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         private readonly Catalog catalog;
-        private readonly List<TcpListener> listeners = new List<TcpListener>();
+        private TcpListener listener;
         private int nextSpid = 51;
-
-        public int Port { get; private set; }
 
         public TdsServer(string dataFolder, IEnumerable<string> databases)
         {
             catalog = new Catalog(dataFolder, databases);
         }
 
-        /// <summary>Listens on both loopback addresses; port 0 takes a free one.</summary>
+        /// <summary>Listens on loopback; port 0 takes a free one.</summary>
         public int Start(int port)
         {
-            foreach (IPAddress address in new[] { IPAddress.Loopback, IPAddress.IPv6Loopback })
-            {
-                var listener = new TcpListener(address, port);
-                listener.Start();
-                port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listeners.Add(listener);
-                Task.Run(() => Accept(listener));
-            }
-            return Port = port;
+            listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            Task.Run(Accept);
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
-        private async Task Accept(TcpListener listener)
+        private async Task Accept()
         {
             while (true)
             {
@@ -469,10 +462,7 @@ namespace SqlServer
 
         public void Dispose()
         {
-            foreach (TcpListener listener in listeners)
-            {
-                listener.Stop();
-            }
+            listener?.Stop();
         }
     }
 
