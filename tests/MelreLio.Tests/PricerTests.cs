@@ -90,10 +90,14 @@ namespace MelreLio.Tests
                 new[] { "SELLER3", "S3", "B000PRICED", "15.00", "1.00" });
 
             var pm = new PriceManager();
+            PriceManager._timerA = 100;
             typeof(PriceManager).GetMethod("RunPricer", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(pm, new object[] { merchant, 3 });
 
             Assert.Equal(3, pm.TableCount());
+            Assert.Equal(4, pm.TableCounter());
+            // The quota headers show plenty left, so each priced ASIN shortens the wait by 10 %.
+            Assert.Equal(72, PriceManager._timerA);
             const string stored = "SELECT [Price], [TheirMinPrice], [TheirMaxPrice], [CompetitorCount], [active] FROM [dbo].[PricerFile] WHERE [Id] = @Id";
             // No competitor: the middle of the bounds; no own offer: inactive.
             Assert.Equal(new[] { "15", "0", "0", "0", "0" }, EngineFixture.Row(stored, "@Id", noListing));
