@@ -14,21 +14,16 @@ namespace EvlaTor
     public class DataManager
     {
         Properties.Settings sd = new Properties.Settings();
-        /// <summary>
-        /// This list is a field, not a local, so each call to SelectPricerFile appends to the rows
-        /// of earlier calls on the same instance.
-        /// </summary>
-        List<Tables> tables = new List<Tables>();
         string Mox = InitSettings.ConnString;
 
         #region SelectPricerFile
 
         /// <summary>
-        /// Returns the shared list, so callers holding an earlier result see it grow on later
-        /// calls.
+        /// Returns a new list on each call, holding only the rows this call read.
         /// </summary>
         public List<Tables> SelectPricerFile(string MerchantId)
         {
+            List<Tables> tables = new List<Tables>();
             using (SqlConnection conn = new SqlConnection(Mox))
             {
                 SqlCommand comm = conn.CreateCommand();
@@ -183,10 +178,7 @@ namespace EvlaTor
                 comm.Parameters.Add("@UPC", SqlDbType.NVarChar, 60).Value = UPC;
                 comm.Parameters.Add("@MinPrice", SqlDbType.Money, 8).Value = MinPrice;
                 comm.Parameters.Add("@MaxPrice", SqlDbType.Money, 8).Value = MaxPrice;
-                // This overload passes the MAP value as @Map while the Tables overload uses
-                // @MapPrice, so the two overloads need different parameter names from the
-                // procedure.
-                comm.Parameters.Add("@Map", SqlDbType.Money, 8).Value = Map;
+                comm.Parameters.Add("@MapPrice", SqlDbType.Money, 8).Value = Map;
                 comm.Parameters.Add("@Quantity", SqlDbType.Int, 4).Value = Quantity;
                 comm.Parameters.Add("@SellingVenue", SqlDbType.NVarChar, 60).Value = SellingVenue;
 
@@ -270,8 +262,8 @@ namespace EvlaTor
                 comm.Parameters.Add("@Quantity", SqlDbType.Int, 4).Value = table.Quantity;
 
                 comm.Parameters.Add("@ShippingWeight", SqlDbType.Float, 8).Value = table.ShippingWeight;
-                comm.Parameters.Add("@UnitofShippingWeight", SqlDbType.NVarChar, 60).Value = table.UnitofShippingWeight;
-                comm.Parameters.Add("@SellingVenue", SqlDbType.NVarChar, 30).Value = table.SellingVenue;
+                comm.Parameters.Add("@UnitofShippingWeight", SqlDbType.NVarChar, 30).Value = table.UnitofShippingWeight;
+                comm.Parameters.Add("@SellingVenue", SqlDbType.NVarChar, 60).Value = table.SellingVenue;
 
                 comm.Parameters.Add("@Title", SqlDbType.NVarChar, 455).Value = table.Title;
 

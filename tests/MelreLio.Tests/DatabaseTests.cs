@@ -78,7 +78,7 @@ namespace MelreLio.Tests
             Assert.True(first > 0);
             Assert.Equal(first + 1, second);
 
-            List<Tables> rows = new DataManager().SelectPricerFile(merchant);
+            List<Tables> rows = dm.SelectPricerFile(merchant);
             Assert.Equal(new[] { "SKU-1", "SKU-2" }, rows.ConvertAll(r => r.SKU));
             Assert.Equal(12m, rows[0].MapPrice);
             Assert.Equal(13m, rows[1].MapPrice);
@@ -94,10 +94,10 @@ namespace MelreLio.Tests
             dm.UpdateByManyPricerFile(rows[0]);
             rows[1].SKU = "SKU-2B";
             dm.UpdateByManyPricerFileEditor(rows[1]);
-            rows = new DataManager().SelectPricerFile(merchant);
+            rows = dm.SelectPricerFile(merchant);
+            Assert.Equal(new[] { "SKU-1", "SKU-2B" }, rows.ConvertAll(r => r.SKU));
             Assert.Equal(9, rows[0].Quantity);
             Assert.Equal("First", rows[0].Title);
-            Assert.Equal("SKU-2B", rows[1].SKU);
 
             dm.UpdatePricerFileById(first, merchant, 14m, 9m, 17m, 4);
             Assert.Equal(new[] { "14", "9", "17", "4" }, EngineFixture.Row(

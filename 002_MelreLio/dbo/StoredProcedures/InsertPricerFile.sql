@@ -5,7 +5,6 @@ CREATE PROCEDURE [dbo].[InsertPricerFile]
     @UPC NVARCHAR(60),
     @MinPrice MONEY,
     @MaxPrice MONEY,
-    @Map MONEY = NULL,
     @MapPrice MONEY = NULL,
     @Price MONEY = NULL,
     @Quantity INT,
@@ -17,7 +16,7 @@ AS
 BEGIN
     INSERT INTO [dbo].[PricerFile] ([MerchantId], [SKU], [ASIN], [UPC], [MinPrice], [MaxPrice], [MapPrice], [Price],
                                     [Quantity], [SellingVenue], [ShippingWeight], [UnitofShippingWeight], [Title])
-    VALUES (@MerchantId, @SKU, @ASIN, @UPC, @MinPrice, @MaxPrice, COALESCE(@MapPrice, @Map), @Price,
+    VALUES (@MerchantId, @SKU, @ASIN, @UPC, @MinPrice, @MaxPrice, @MapPrice, @Price,
             @Quantity, @SellingVenue, @ShippingWeight, @UnitofShippingWeight, @Title);
     SELECT SCOPE_IDENTITY() AS [Id];
 END
