@@ -27,9 +27,13 @@ namespace EvlaTor
             // A missing tag yields index 0, not -1, so a missing start tag makes the snippet begin
             // at the start of the document.
             start = TagIndex(xmlDoc, StartTag);
-            // When the end tag is missing, end is just the end-tag length, and Substring may throw
-            // if that falls before start.
+            // When the end tag is missing, end is just the end-tag length; where that falls before
+            // start or past the document, the snippet is empty and parses as "na".
             end = TagIndex(xmlDoc, EndTag) + taglength;
+            if (end < start || end > xmlDoc.Length)
+            {
+                end = start;
+            }
             return ParseSnippet.ParsePageSnippet(xmlDoc.Substring(start, end - start),tag);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace EvlaTor
 {
@@ -87,9 +88,9 @@ namespace EvlaTor
                 });
 
                 // Cuts away the current listing. Example: close at 100 in a 500-character string
-                // gives Substring(120, 378), which continues from just before the end of
-                // "</LowestOfferListing>".
-                xmlDoc = xmlDoc.Substring(end + TagLowestOfferListingClose.Length - 1, (xmlDoc.Length - end - TagLowestOfferListingClose.Length - 1));
+                // gives Substring(120, 380), which continues from just before the end of
+                // "</LowestOfferListing>" to the end of the text.
+                xmlDoc = xmlDoc.Substring(end + TagLowestOfferListingClose.Length - 1, (xmlDoc.Length - end - TagLowestOfferListingClose.Length + 1));
 
                 
                 ctr++;
@@ -98,12 +99,13 @@ namespace EvlaTor
         }
 
         /// <summary>
-        /// Returns 0 for null, empty or unparsable text, including "na", using the current culture.
+        /// Returns 0 for null, empty or unparsable text, including "na". Amounts in the response
+        /// use a dot, whatever the current culture.
         /// </summary>
         private decimal MakeDecimal(string value)
         {
             decimal out1 = new decimal(0.0);
-            decimal.TryParse(value, out out1);
+            decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out out1);
             return out1;
         }
 

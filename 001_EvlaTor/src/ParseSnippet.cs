@@ -18,10 +18,10 @@ namespace EvlaTor
             string found = "";
             StringBuilder sb = new StringBuilder();
 
-            // Tags are inserted unescaped, so regex metacharacters in them change the pattern.
-            // Lazy matching with Singleline takes the first, shortest span, even across newlines.
-            Regex r = new Regex(tagOne.ToString().Trim()
-               + "(?<match>.*?)" + tagTwo.ToString().Trim(),
+            // Tags are escaped, so they match literally. Lazy matching with Singleline takes the
+            // first, shortest span, even across newlines.
+            Regex r = new Regex(Regex.Escape(tagOne.ToString().Trim())
+               + "(?<match>.*?)" + Regex.Escape(tagTwo.ToString().Trim()),
                RegexOptions.IgnoreCase | RegexOptions.Singleline);
             Match m = r.Match(snippet);
             if (m.Success)
@@ -48,8 +48,8 @@ namespace EvlaTor
             string found = "";
             StringBuilder sb = new StringBuilder();
 
-            Regex r = new Regex(tagOne.ToString().Trim()
-               + "(?<match>.*?)" + tagTwo.ToString().Trim(),
+            Regex r = new Regex(Regex.Escape(tagOne.ToString().Trim())
+               + "(?<match>.*?)" + Regex.Escape(tagTwo.ToString().Trim()),
                RegexOptions.IgnoreCase | RegexOptions.Singleline);
             Match m = r.Match(snippet);
             if (m.Success)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using EvlaTor;
 using Xunit;
 
@@ -21,10 +22,21 @@ namespace MelreLio.Tests
             Listing("New", "14.00", "13.00", "1.00") + Listing("Used", "16.50", "12.50", "4.00") +
             "</LowestOfferListings></Product></Response>";
 
+        /// <summary>The amounts use a dot, so a comma-decimal culture reads them the same.</summary>
         [Fact]
         public void ProcessXml_gives_one_offer_per_listing_with_its_own_prices()
         {
-            List<TheirPrice> offers = new Offers().ProcessXml(TwoListings);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            List<TheirPrice> offers;
+            try
+            {
+                offers = new Offers().ProcessXml(TwoListings);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
 
             Assert.Equal(2, offers.Count);
             Assert.Equal(new[] { "New", "Used" }, offers.ConvertAll(o => o.ItemCondition));
@@ -39,6 +51,8 @@ namespace MelreLio.Tests
         public void ProcessXml_of_a_response_without_listings_gives_no_offer()
         {
             Assert.Empty(new Offers().ProcessXml("<Response><ASIN>B0001</ASIN><LowestOfferListings></LowestOfferListings></Response>"));
+            // A failed call answers an empty text.
+            Assert.Empty(new Offers().ProcessXml(""));
         }
 
         [Fact]
@@ -62,6 +76,8 @@ namespace MelreLio.Tests
         public void Snippets_are_found_between_tags_and_missing_ones_give_na()
         {
             Assert.Equal("B0001", FindSnippet.MarkTagOne(TwoListings, "ASIN"));
+            Assert.Equal("na", FindSnippet.MarkTagOne("<Response><ASIN>B0001</Response>", "ASIN"));
+            Assert.Equal("12.50", ParseSnippet.ParsePageSnippet("Price (USD): 12.50;", "Price (USD):", ";"));
             Assert.Equal("12.50", ParseSnippet.ParsePageSnippet("<Price> $12.50 </Price>", "Price"));
             Assert.Equal("na", ParseSnippet.ParsePageSnippet(TwoListings, "Title"));
             Assert.Equal("13.00", ParseSnippet.ParsePageSnippet(TwoListings, "<ListingPrice><CurrencyCode>USD</CurrencyCode><Amount>", "</Amount></ListingPrice>"));
