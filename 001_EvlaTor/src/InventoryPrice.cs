@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace EvlaTor
 {
@@ -31,10 +32,9 @@ namespace EvlaTor
             string lineRequest = string.Empty;
             if (sku != null && sku.Equals(string.Empty) == false)
             {
-                // Each line begins with a carriage return, not a line feed, so it follows the
-                // previous text. "N2" is culture-dependent and groups thousands: 1234.5 gives
-                // "1,234.50" under en-US.
-                lineRequest = String.Format("\r{0}\t{1}\t{2}", sku, price.ToString("N2"), quantity);
+                // Each line begins with a line feed, so it follows the previous text on a line of
+                // its own. The price has a dot and no thousands separator: 1234.5 gives "1234.50".
+                lineRequest = String.Format("\n{0}\t{1}\t{2}", sku, price.ToString("F2", CultureInfo.InvariantCulture), quantity);
             }
             return lineRequest;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -898,12 +899,12 @@ namespace EvlaTor
                 {
                     // The quantity column appears only when IncludeQuantity is set, matching the
                     // header above.
-                    theFile.Append("\n" + skuPrice.sku + "\t" + skuPrice.price.ToString("N2") + "\t" +
+                    theFile.Append("\n" + skuPrice.sku + "\t" + skuPrice.price.ToString("F2", CultureInfo.InvariantCulture) + "\t" +
                                    skuPrice.quantity);
                 }
                 else
                 {
-                    theFile.Append("\n" + skuPrice.sku + "\t" + skuPrice.price.ToString("N2"));
+                    theFile.Append("\n" + skuPrice.sku + "\t" + skuPrice.price.ToString("F2", CultureInfo.InvariantCulture));
                 }
             }
 

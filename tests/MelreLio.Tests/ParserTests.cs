@@ -93,7 +93,7 @@ namespace MelreLio.Tests
             inventory.TemplateHeader = "anything";
             Assert.Equal("sku\tprice\tquantity", inventory.TemplateHeader);
             Assert.Equal(inventory.Header(), inventory.TemplateHeader);
-            Assert.Equal("\rSKU-1\t12.50\t3", inventory.BuildLine("SKU-1", 12.5, 3));
+            Assert.Equal("\nSKU-1\t1234.50\t3", inventory.BuildLine("SKU-1", 1234.5, 3));
             Assert.Equal("", inventory.BuildLine("", 12.5, 3));
             Assert.Equal("", inventory.BuildLine(null, 12.5, 3));
         }

@@ -129,11 +129,11 @@ namespace MelreLio.Tests
                 foreach (bool quantity in new[] { false, true })
                 {
                     PriceManager.IncludeQuantity = quantity;
-                    pm.skuPrices.Add(new SkuPrices { sku = "SKU-1", price = 12.5m, quantity = 3 });
+                    pm.skuPrices.Add(new SkuPrices { sku = "SKU-1", price = 1234.5m, quantity = 3 });
                     string path = pm.BuildFileFromList("reports/");
 
                     Assert.StartsWith(InitSettings.Drive + "reports/", path);
-                    Assert.Equal(quantity ? "sku\tprice\tquantity\nSKU-1\t12.50\t3" : "sku\tprice\nSKU-1\t12.50", File.ReadAllText(path));
+                    Assert.Equal(quantity ? "sku\tprice\tquantity\nSKU-1\t1234.50\t3" : "sku\tprice\nSKU-1\t1234.50", File.ReadAllText(path));
                     Assert.Empty(pm.skuPrices);
                 }
             }
