@@ -237,13 +237,14 @@ namespace EvlaTor
 
         /// <summary>
         /// Spreads a small catalogue across the submit window. With SubmitMinutes of 10 (600 s) and
-        /// 50 rows, each row gets 12 s, so _timerA becomes 12 * 1005 = 12060 ms. The cast to int
-        /// happens before the multiply, so 12.5 s counts as 12.
+        /// 50 rows, each row gets 12 s, so _timerA becomes 12 * 1005 = 12060 ms, at most 60000 ms.
+        /// The cast to int happens before the multiply, so 12.5 s counts as 12. A pass without rows
+        /// changes nothing.
         /// </summary>
         private void SetSmallFeedTimers()
         {
             double SubmitTime = InitSettings.SubmitMinutes * 60;
-            if (tableCount < SubmitTime)
+            if (tableCount > 0 && tableCount < SubmitTime)
             {
                 double temp = SubmitTime / tableCount;
 
@@ -252,7 +253,7 @@ namespace EvlaTor
                     InitSettings.SubmitMinutes = (int)temp / 60;
                 }
 
-                if (temp < 60000)
+                if (temp * 1005 < 60000)
                 {
                     _timerA = (int)temp * 1005;
                     // Turning the timer off stops SetTimers from adjusting this fixed per-row wait
@@ -302,7 +303,7 @@ namespace EvlaTor
 
 
                 // Every 20th row checks the service status. Anything other than GREEN blocks in
-                // PausePricer until the service recovers.
+                // PausePricer until the service recovers, and the row is batched then.
                 if ((tableCounter % 20) == 0)
                 {
                     string st = GetServiceStatusLive();
@@ -323,6 +324,10 @@ namespace EvlaTor
                             {
                                 status = false;
                                 PausePricer(status);
+                                if ((table.ASIN != null) && !(table.ASIN.Equals("NULL")))
+                                {
+                                    al.ASIN.Add(table.ASIN);
+                                }
                             }
                         }
                     }
@@ -342,6 +347,10 @@ namespace EvlaTor
                             {
                                 status = false;
                                 PausePricer(status);
+                                if ((table.ASIN != null) && !(table.ASIN.Equals("NULL")))
+                                {
+                                    al.ASIN.Add(table.ASIN);
+                                }
                             }
                         }
                     }
@@ -537,25 +546,19 @@ namespace EvlaTor
                         dm.UpdatePricerFileById(qq.Id, qq.MerchantId, newPrice, ninePrice, tenderPrice, totalOffers);
                         if (InitSettings.LogOutput)
                         {
-                            if (tableCounter != 1)
-                            {
-                                logFile.Append(String.Format(
-                                    "\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t*", asin, SKU,
-                                    oldPrice.ToString("N2"), newPrice.ToString("N2"), minPriceBound.ToString("N2"),
-                                    maxPrice.ToString("N2"), ninePrice.ToString("N2"), tenderPrice.ToString("N2"),
-                                    totalOffers));
-                            }
+                            logFile.Append(String.Format(
+                                "\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t*", asin, SKU,
+                                oldPrice.ToString("N2"), newPrice.ToString("N2"), minPriceBound.ToString("N2"),
+                                maxPrice.ToString("N2"), ninePrice.ToString("N2"), tenderPrice.ToString("N2"),
+                                totalOffers));
                         }
                     }
                     else if (InitSettings.LogOutput)
                     {
-                        if (tableCounter != 1)
-                        {
-                            logFile.Append(String.Format(
-                                "\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t ", asin, SKU, oldPrice.ToString("N2"),
-                                newPrice.ToString("N2"), minPriceBound.ToString("N2"), maxPrice.ToString("N2"),
-                                ninePrice.ToString("N2"), tenderPrice.ToString("N2"), totalOffers));
-                        }
+                        logFile.Append(String.Format(
+                            "\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t ", asin, SKU, oldPrice.ToString("N2"),
+                            newPrice.ToString("N2"), minPriceBound.ToString("N2"), maxPrice.ToString("N2"),
+                            ninePrice.ToString("N2"), tenderPrice.ToString("N2"), totalOffers));
                     }
 
 
@@ -750,12 +753,14 @@ namespace EvlaTor
 
         /// <summary>
         /// Removes "/", spaces and ":" so culture-formatted date and time text can be used in a
-        /// file name. The current seconds are appended before the name.
+        /// file name. The current seconds are appended before the name; all parts come from one
+        /// reading of the clock.
         /// </summary>
         private string FileStamp(string fileName)
         {
-            string fileStamp = DateTime.Now.ToShortDateString() + "_" + DateTime.Now.ToLongTimeString() + "_" +
-                               DateTime.Now.TimeOfDay.Seconds.ToString() + "_" + fileName;
+            DateTime now = DateTime.Now;
+            string fileStamp = now.ToShortDateString() + "_" + now.ToLongTimeString() + "_" +
+                               now.TimeOfDay.Seconds.ToString() + "_" + fileName;
             fileStamp = fileStamp.Replace("/", "");
             fileStamp = fileStamp.Replace(" ", "");
             fileStamp = fileStamp.Replace(":", "");
@@ -810,7 +815,7 @@ namespace EvlaTor
                     // A feed goes out when the submit interval has passed, when a stop was
                     // requested, or when the shared row counter is an exact multiple of the row
                     // count, meaning the pass has ended.
-                    if ((ts.Minutes >= InitSettings.SubmitMinutes) || (Kill == true) ||
+                    if ((ts.TotalMinutes >= InitSettings.SubmitMinutes) || (Kill == true) ||
                         ((tableCounter % tableCount) == 0))
                     {
                         if (Kill == false)
@@ -838,7 +843,7 @@ namespace EvlaTor
                 }
                 else
                 {
-                    if ((ts.Minutes >= InitSettings.SubmitMinutes) || ((tableCounter % tableCount) == 0))
+                    if ((ts.TotalMinutes >= InitSettings.SubmitMinutes) || ((tableCounter % tableCount) == 0))
                     {
                         if (Kill == false)
                         {
@@ -863,14 +868,14 @@ namespace EvlaTor
 
 
         /// <summary>
-        /// Uses the Minutes and Seconds components of the elapsed time. With SubmitMinutes of 5 and
-        /// 2 min 30 s elapsed, it sleeps (300 - 30) * 1000 = 270000 ms.
+        /// Sleeps for the rest of the submit interval. With SubmitMinutes of 5 and 2 min 30 s
+        /// elapsed, it sleeps (300 - 150) * 1000 = 150000 ms.
         /// </summary>
         private void Wait(TimeSpan ts)
         {
-            if (ts.Minutes < InitSettings.SubmitMinutes)
+            if (ts.TotalMinutes < InitSettings.SubmitMinutes)
             {
-                Thread.Sleep(((InitSettings.SubmitMinutes * 60) - ts.Seconds) * 1000);
+                Thread.Sleep((int)(((InitSettings.SubmitMinutes * 60) - ts.TotalSeconds) * 1000));
             }
         }
 
@@ -996,7 +1001,7 @@ namespace EvlaTor
         private MyPrice BuildMyPriceTable(string xmlString)
         {
             XmlReader reader = XmlReader.Create(new StringReader(xmlString.ToString()));
-            MyPrice myprice = new MyPrice();
+            myprice = new MyPrice();
             string readerName = string.Empty;
             string readerValue = string.Empty;
 
@@ -1062,8 +1067,7 @@ namespace EvlaTor
 
 
         /// <summary>
-        /// Writes into the shared myprice field, so values from a previous response remain unless
-        /// they are overwritten.
+        /// Writes into the myprice field, which BuildMyPriceTable starts anew for each response.
         /// </summary>
         private MyPrice TranslateMyPrice(string readerName, string readerValue)
         {
@@ -1087,7 +1091,7 @@ namespace EvlaTor
             if (readerName.Equals("Amount") && isLandedPrice)
             {
                 price = 1000.0M;
-                if (Decimal.TryParse(readerValue, out price))
+                if (Decimal.TryParse(readerValue, NumberStyles.Number, CultureInfo.InvariantCulture, out price))
                 {
                     myprice.LandedPrice = price;
                     isLandedPrice = false;
@@ -1261,7 +1265,7 @@ namespace EvlaTor
                 WarningMessage = e.Message;
                 Logger.Log(e);
             }
-
+            request.FeedContent.Close();
         }
 
 
@@ -1384,6 +1388,7 @@ namespace EvlaTor
 
             GetMyPriceForASINRequest request = new GetMyPriceForASINRequest();
             request.SellerId = InitSettings.MerchantId;
+            request.MWSAuthToken = MWSAuthToken;
             request.MarketplaceId = InitSettings.MarketplaceId;
             SellerSKUListType sellerSKUList = new SellerSKUListType();
             request.ASINList = asinList;

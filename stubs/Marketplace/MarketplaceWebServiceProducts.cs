@@ -157,6 +157,7 @@ namespace MarketplaceWebServiceProducts.Model
     public class GetMyPriceForASINRequest
     {
         public string SellerId { get; set; }
+        public string MWSAuthToken { get; set; }
         public string MarketplaceId { get; set; }
         public ASINListType ASINList { get; set; }
     }

@@ -70,8 +70,8 @@ namespace MelreLio.Tests
         }
 
         /// <summary>
-        /// The pass behind the licence check. The no-listing row comes first: the own price
-        /// carries over from one ASIN to the next.
+        /// The pass behind the licence check. The no-listing row comes second, after a row with an
+        /// own price, which must not carry over to it.
         /// </summary>
         [Fact]
         public void A_pricing_pass_prices_stores_logs_and_submits_the_feed()
@@ -79,8 +79,8 @@ namespace MelreLio.Tests
             const string merchant = "PRICER1";
             InitSettings.MerchantId = merchant;
             var dm = new DataManager();
-            long noListing = dm.InsertPricerFile(merchant, "NOLIST-SKU-0000000001", "B000NOLIST", "000000000000111", 10m, 20m, 0m, 1, "venue");
             long problem = dm.InsertPricerFile(merchant, "PROBLEM-SKU-000000002", "B000PROBLM", "000000000000222", 30m, 20m, 0m, 1, "venue");
+            long noListing = dm.InsertPricerFile(merchant, "NOLIST-SKU-0000000001", "B000NOLIST", "000000000000111", 10m, 20m, 0m, 1, "venue");
             long priced = dm.InsertPricerFile(merchant, "PRICED-SKU-0000000003", "B000PRICED", "000000000000333", 10m, 20m, 12m, 1, "venue");
             fixture.WriteOffers(
                 new[] { merchant, "PROBLEM-SKU-000000002", "B000PROBLM", "25.00", "0.00" },
@@ -116,6 +116,7 @@ namespace MelreLio.Tests
             Assert.Contains("\nPROBLEM-SKU-000000002\tB000PROBLM\t000000000000222\t0.00\t0.00\t30.00\t20.00", ReadAll(InitSettings.Problems, "*problems.txt"));
             Assert.Contains("\nNOLIST-SKU-0000000001\tB000NOLIST\t000000000000111\t0.00\t0.00\t10.00\t20.00", ReadAll(InitSettings.Problems, "*noListing.txt"));
             string output = ReadAll(InitSettings.Problems, "*output.txt");
+            Assert.Contains("\nB000PROBLM\tPROBLEM-SKU-000000002\t0.00\t30.00\t30.00\t20.00\t14.00\t14.00\t1\t*", output);
             Assert.Contains("\nB000NOLIST\tNOLIST-SKU-0000000001\t0.00\t15.00\t10.00\t20.00\t0.00\t0.00\t0\t*", output);
             Assert.Contains("\nB000PRICED\tPRICED-SKU-0000000003\t0.00\t14.00\t12.00\t20.00\t14.00\t16.00\t2\t*", output);
         }
