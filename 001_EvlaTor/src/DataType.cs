@@ -26,11 +26,15 @@ namespace EvlaTor
         public int emptyCount { get; set; }
 
         /// <summary>
-        /// A null argument throws at the first z.ToString(), so nullCount is never incremented
-        /// here.
+        /// A null argument raises nullCount alone.
         /// </summary>
         public void TouchDataTypeC(string z)
         {
+            if (z == null)
+            {
+                nullCount++;
+                return;
+            }
             short int16Value1;
             // Counts nest: "5" raises the int16, int32, int64, single, decimal, double and byte
             // counters, and also char since it is one character.
@@ -105,15 +109,10 @@ namespace EvlaTor
 
             }
 
-            // Always true for a non-null string, so stringCount counts every call.
+            // Always true for a non-null string, so stringCount counts every call but a null one.
             if (z.Equals(z.ToString()))
                 {
                 stringCount++;
-
-            }
-            if (z == null)
-            {
-                nullCount++;
 
             }
 

@@ -11,9 +11,9 @@ namespace EvlaTor
         /// </summary>
         public static string FileRename(string fileName)
         {
-            // DateTime.Now is read three times, so the parts can disagree if the clock crosses a
-            // second boundary between reads.
-            string newFileName = (DateTime.Now.ToShortDateString().ToString() + "_" + DateTime.Now.ToLongTimeString().ToString() + "_" + DateTime.Now.TimeOfDay.Seconds.ToString() + "_" + fileName).Replace("/", "").Replace(" ", "").Replace(":", "");
+            // The clock is read once, so the date, time and seconds parts agree.
+            DateTime now = DateTime.Now;
+            string newFileName = (now.ToShortDateString().ToString() + "_" + now.ToLongTimeString().ToString() + "_" + now.TimeOfDay.Seconds.ToString() + "_" + fileName).Replace("/", "").Replace(" ", "").Replace(":", "");
 
             return newFileName;
         }

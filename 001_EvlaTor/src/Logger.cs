@@ -36,7 +36,7 @@ namespace EvlaTor
         /// <summary>
         /// The path is Drive + Logs + "log.txt", so Logs must end with a directory separator. Any
         /// failure, such as a missing folder or a null setting, is swallowed so logging never
-        /// throws to the caller.
+        /// throws to the caller; the file is closed either way.
         /// </summary>
         internal static void WriteToLog(string errorMessage)
         {
@@ -47,13 +47,14 @@ namespace EvlaTor
             try
             {
                 // Opened in append mode; a new file is created if none exists.
-                StreamWriter log = new StreamWriter(logFile, true);
-                log.WriteLine
-          ("********************************************************************************************");
-                log.WriteLine(DateTime.Today.ToLongDateString());
-                log.WriteLine(DateTime.Now.TimeOfDay.ToString());
-                log.WriteLine(errorMessage);
-                log.Close();
+                using (StreamWriter log = new StreamWriter(logFile, true))
+                {
+                    log.WriteLine
+              ("********************************************************************************************");
+                    log.WriteLine(DateTime.Today.ToLongDateString());
+                    log.WriteLine(DateTime.Now.TimeOfDay.ToString());
+                    log.WriteLine(errorMessage);
+                }
             }
             catch 
             {
