@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Threading;
+using EvlaTor;
 
 namespace MelreLio
 {
@@ -65,7 +66,7 @@ namespace MelreLio
 
         public bool CheckProcs(string connString)
         {
-            return CheckProcExist (connString, "");
+            return CheckProcExist (connString, "SelectAllPricerFile");
         }
 
         public bool DbObject(string objectName, string connString)
@@ -88,14 +89,14 @@ namespace MelreLio
                     string query = File.ReadAllText(Path.Combine(folder, files[i].Name));
                     RunScript(connString, query);
 
-                    // The script has already run once; if no procedure is named exactly as the
-                    // file, extension included, it runs a second time.
-                    if (!CheckProcExist(connString,files[i].Name))
+                    // The script has already run once; if no procedure is named as the file,
+                    // without its extension, it runs a second time.
+                    if (!CheckProcExist(connString, Path.GetFileNameWithoutExtension(files[i].Name)))
                     {
                         isValid = RunScript(connString, query);
                     }
-                    // isValid starts true and flag never resets, so the method returns true once
-                    // the folder holds any .sql file.
+                    // isValid stays false after a failed second run, and flag never resets, so
+                    // the result tells whether the first script installed.
                     if (isValid)
                     {
                         flag = true;
@@ -106,7 +107,8 @@ namespace MelreLio
         }
 
         /// <summary>
-        /// Any connection or query error yields false, the same result as a missing database.
+        /// Any connection or query error is logged and yields false, the same result as a missing
+        /// database.
         /// </summary>
         private bool CheckDatabaseExist(string connString)
         {
@@ -131,8 +133,9 @@ namespace MelreLio
                         dbExists = false;
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Logger.Log(e);
                 }
             }
             return dbExists;
@@ -158,8 +161,9 @@ namespace MelreLio
                         tableExists = false;
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Logger.Log(e);
                 }
             }
             return tableExists;
@@ -218,8 +222,9 @@ namespace MelreLio
                         procExists = false;
                     }
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    Logger.Log(e);
                 }
             }
             return procExists;

@@ -31,7 +31,9 @@ namespace MelreLio.Tests
             Assert.Equal("USE MelreLio;", installer.UseMelreLio());
             Assert.True(installer.RunScript(InitSettings.ConnString, installer.UseMasterQuery()));
             Assert.False(installer.RunScript(InitSettings.ConnString, "SELECT [Id] FROM [dbo].[NoSuchTable]"));
-            Assert.False(installer.CheckProcs(InitSettings.ConnString));
+            Assert.True(installer.CheckProcs(InitSettings.ConnString));
+            // Installing again: each script fails, but finds its procedure, so none is reported failed.
+            Assert.True(installer.DbObject("StoredProcedures", InitSettings.ConnString));
             Assert.True(installer.DbObjectExists("NoSuchFolder", InitSettings.ConnString));
             Assert.Equal("0", installer.Message);
         }
