@@ -12,8 +12,6 @@ using MarketplaceWebService;
 using MarketplaceWebService.Model;
 using MarketplaceWebServiceProducts;
 using MarketplaceWebServiceProducts.Model;
-using EvlaTor;
-
 namespace EvlaTor
 {
     public class PriceManager : InitSettings
@@ -34,7 +32,7 @@ namespace EvlaTor
         private List<Tables> tables = new List<Tables>();
         private List<MyPrice> myprices = new List<MyPrice>();
         private List<TheirPrice> theirprices = new List<TheirPrice>();
-        private static string Mox = InitSettings.ConnString;
+        private static string connString = InitSettings.ConnString;
         public static int tableCount = 0;
         public static int tableCounter = 0;
         public static long jobCounter = 0;
@@ -431,47 +429,45 @@ namespace EvlaTor
             StringBuilder logFile = new StringBuilder();
             StringBuilder priceFile = new StringBuilder();
             StringBuilder noListingFile = new StringBuilder();
-            StringBuilder noProblemFile = new StringBuilder();
+            StringBuilder problemFile = new StringBuilder();
             DataManager dm = new DataManager();
             Offers offers = new Offers();
             bool problemFlag = false;
-            decimal ninePrice = 0.0M;
-            decimal tenderPrice = 0.0M;
-            decimal testminTenderPrice = 0.0M;
-            decimal testmaxTenderPrice = 0.0M;
+            decimal theirMinPrice = 0.0M;
+            decimal theirMaxPrice = 0.0M;
+            decimal asinMinPrice = 0.0M;
+            decimal asinMaxPrice = 0.0M;
 
-            int tableCounter = 0;
+            int asinIndex = 0;
             // Each ASIN is sent as a single-item list, so the offer and own-price calls are one
             // request per ASIN, each followed by a pause.
-            while (tableCounter < al.ASIN.Count)
+            while (asinIndex < al.ASIN.Count)
             {
                 SkuPrices skuPrice = new SkuPrices();
-                List<TheirPrice> offerList = new List<TheirPrice>();
-                ASINListType testAl = new ASINListType(); //break loop into single ASINs
-                testAl.ASIN.Add(al.ASIN[tableCounter].ToString());//break loop into single ASINs
-                string lowestOfferListingsForASIN = LowestOfferListingsForASIN(testAl); //break loop into single ASIN
-                string test1 = al.ASIN[tableCounter].ToString();
-                offerList = offers.ProcessXml(lowestOfferListingsForASIN);
+                ASINListType singleAsin = new ASINListType(); //break loop into single ASINs
+                singleAsin.ASIN.Add(al.ASIN[asinIndex]);//break loop into single ASINs
+                string lowestOfferListingsForASIN = LowestOfferListingsForASIN(singleAsin); //break loop into single ASIN
+                List<TheirPrice> offerList = offers.ProcessXml(lowestOfferListingsForASIN);
                 int totalOffers = offerList.Count;
 
                 //main tender
 
-                var qq =
-                    tables.Find(x => x.ASIN == al.ASIN[tableCounter].ToString());
+                var table =
+                    tables.Find(x => x.ASIN == al.ASIN[asinIndex]);
                 try
                 {
                     int count = offerList.Count;
                     if (count.Equals(0))
                     {
-                        ninePrice = 0.00M;
-                        tenderPrice = 0.00M;
+                        theirMinPrice = 0.00M;
+                        theirMaxPrice = 0.00M;
                     }
                     else
                     {
                         // Min and Max throw on an empty sequence, which is why the zero-offer case
                         // is handled separately above.
-                        ninePrice = offerList.Min(tp => tp.LandedPrice);
-                        tenderPrice = offerList.Max(tp => tp.LandedPrice);
+                        theirMinPrice = offerList.Min(tp => tp.LandedPrice);
+                        theirMaxPrice = offerList.Max(tp => tp.LandedPrice);
                     }
                 }
                 catch (Exception e)
@@ -487,17 +483,17 @@ namespace EvlaTor
                         // Restricts to offers for this exact ASIN. If the highest price differs
                         // from the whole-list highest, both values are replaced and the difference
                         // is logged.
-                        var testTender = offerList.Where(t => t.ASIN == al.ASIN[tableCounter].ToString()).Select(t => t.LandedPrice);
-                        testminTenderPrice = testTender.Min();
-                        testmaxTenderPrice = testTender.Max();
+                        var asinPrices = offerList.Where(t => t.ASIN == al.ASIN[asinIndex]).Select(t => t.LandedPrice);
+                        asinMinPrice = asinPrices.Min();
+                        asinMaxPrice = asinPrices.Max();
 
-                        if (!tenderPrice.Equals(testmaxTenderPrice))
+                        if (!theirMaxPrice.Equals(asinMaxPrice))
                         {
-                            Logger.WriteToLog("Equalized: Asin: " + test1 + " : TheirMinPrice-testmin: " + ninePrice +
-                                              " : " + testminTenderPrice + " TheirMaxPrice-testmin: " + tenderPrice +
-                                              " : " + testmaxTenderPrice);
-                            ninePrice = testminTenderPrice;
-                            tenderPrice = testmaxTenderPrice;
+                            Logger.WriteToLog("Equalized: Asin: " + al.ASIN[asinIndex] + " : TheirMinPrice-testmin: " + theirMinPrice +
+                                              " : " + asinMinPrice + " TheirMaxPrice-testmin: " + theirMaxPrice +
+                                              " : " + asinMaxPrice);
+                            theirMinPrice = asinMinPrice;
+                            theirMaxPrice = asinMaxPrice;
 
                         }
                     }
@@ -508,21 +504,21 @@ namespace EvlaTor
                     Logger.Log(e);
                 }
 
-                decimal minPriceBound = CalculateMinPrice(qq.MinPrice, qq.MaxPrice, qq.MapPrice);
+                decimal minPriceBound = CalculateMinPrice(table.MinPrice, table.MaxPrice, table.MapPrice);
 
-                decimal maxPrice = qq.MaxPrice;
-                decimal oldPrice = qq.Price;
-                int quantity = qq.Quantity;
+                decimal maxPrice = table.MaxPrice;
+                decimal oldPrice = table.Price;
+                int quantity = table.Quantity;
 
-                string SKU = qq.SKU;
+                string SKU = table.SKU;
 
-                decimal newPrice = SetPrice(minPriceBound, maxPrice, ninePrice, tenderPrice, totalOffers);
+                decimal newPrice = SetPrice(minPriceBound, maxPrice, theirMinPrice, theirMaxPrice, totalOffers);
                 problemFlag = CheckBoundsPrice(minPriceBound, maxPrice, newPrice);
 
-                string asin = al.ASIN[tableCounter].ToString();
+                string asin = al.ASIN[asinIndex];
 
                 PauseLeakyBucket(_timerA);
-                string getMyPrice = GetMyPrice(testAl); // break loop into single ASINs
+                string getMyPrice = GetMyPrice(singleAsin); // break loop into single ASINs
                 // A zero landed price means no own listing was found, and the row is marked
                 // inactive.
                 decimal myPrice = BuildMyPriceTable(getMyPrice).LandedPrice;
@@ -530,11 +526,11 @@ namespace EvlaTor
 
                 if (myPrice.Equals(decimal.Zero))
                 {
-                    dm.UpdateInActivePricerFileById(qq.Id);
+                    dm.UpdateInActivePricerFileById(table.Id);
                 }
                 else
                 {
-                    dm.UpdateActivePricerFileById(qq.Id);
+                    dm.UpdateActivePricerFileById(table.Id);
                 }
 
                 {
@@ -543,13 +539,13 @@ namespace EvlaTor
                     // one. Those log lines end in "*".
                     if (!oldPrice.Equals(newPrice))
                     {
-                        dm.UpdatePricerFileById(qq.Id, qq.MerchantId, newPrice, ninePrice, tenderPrice, totalOffers);
+                        dm.UpdatePricerFileById(table.Id, table.MerchantId, newPrice, theirMinPrice, theirMaxPrice, totalOffers);
                         if (InitSettings.LogOutput)
                         {
                             logFile.Append(String.Format(
                                 "\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t*", asin, SKU,
                                 oldPrice.ToString("N2"), newPrice.ToString("N2"), minPriceBound.ToString("N2"),
-                                maxPrice.ToString("N2"), ninePrice.ToString("N2"), tenderPrice.ToString("N2"),
+                                maxPrice.ToString("N2"), theirMinPrice.ToString("N2"), theirMaxPrice.ToString("N2"),
                                 totalOffers));
                         }
                     }
@@ -558,7 +554,7 @@ namespace EvlaTor
                         logFile.Append(String.Format(
                             "\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t ", asin, SKU, oldPrice.ToString("N2"),
                             newPrice.ToString("N2"), minPriceBound.ToString("N2"), maxPrice.ToString("N2"),
-                            ninePrice.ToString("N2"), tenderPrice.ToString("N2"), totalOffers));
+                            theirMinPrice.ToString("N2"), theirMaxPrice.ToString("N2"), totalOffers));
                     }
 
 
@@ -591,17 +587,17 @@ namespace EvlaTor
                     }
                     else if (InitSettings.LogProblems)
                     {
-                        noProblemFile.Append(String.Format("\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}", SKU, qq.ASIN, qq.UPC,
-                            qq.Price.ToString("N2"),
-                            qq.MapPrice.ToString("N2"), qq.MinPrice.ToString("N2"), qq.MaxPrice.ToString("N2")));
+                        problemFile.Append(String.Format("\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}", SKU, table.ASIN, table.UPC,
+                            table.Price.ToString("N2"),
+                            table.MapPrice.ToString("N2"), table.MinPrice.ToString("N2"), table.MaxPrice.ToString("N2")));
                     }
                 }
 
                 if (myPrice.Equals(decimal.Zero) && (InitSettings.LogNoListing))
                 {
-                    noListingFile.Append(String.Format("\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}", SKU, qq.ASIN, qq.UPC,
-                        qq.Price.ToString("N2"),
-                        qq.MapPrice.ToString("N2"), qq.MinPrice.ToString("N2"), qq.MaxPrice.ToString("N2")));
+                    noListingFile.Append(String.Format("\n{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}", SKU, table.ASIN, table.UPC,
+                        table.Price.ToString("N2"),
+                        table.MapPrice.ToString("N2"), table.MinPrice.ToString("N2"), table.MaxPrice.ToString("N2")));
 
                 }
 
@@ -614,7 +610,7 @@ namespace EvlaTor
                     SetTimers();
                 }
 
-                tableCounter = tableCounter + 1;
+                asinIndex = asinIndex + 1;
 
 
             }
@@ -637,11 +633,11 @@ namespace EvlaTor
             }
             noListingFile.Clear();
 
-            if (noProblemFile.Length > 53)
+            if (problemFile.Length > 53)
             {
-                ToFile(noProblemFile.ToString(), FileStamp("problems.txt"), InitSettings.Problems);
+                ToFile(problemFile.ToString(), FileStamp("problems.txt"), InitSettings.Problems);
             }
-            noProblemFile.Clear();
+            problemFile.Clear();
         }
 
 
@@ -783,7 +779,7 @@ namespace EvlaTor
                 writeFile.Drive = InitSettings.Drive;
                 writeFile.ArchiveDirectory = InitSettings.Outputarchive;
                 writeFile.Dir = directory;
-                writeFile.WriteToFile(String.Format("Sku\tASIN\tUPC\tPrice\tMapPrice\tMinPrice\tMaxPrice") + textBody, fileName);
+                writeFile.WriteToFile("Sku\tASIN\tUPC\tPrice\tMapPrice\tMinPrice\tMaxPrice" + textBody, fileName);
 
             }
             else if (fileName.IndexOf("output.txt") > -1)
@@ -791,14 +787,14 @@ namespace EvlaTor
                 writeFile.Drive = InitSettings.Drive;
                 writeFile.ArchiveDirectory = InitSettings.Outputarchive;
                 writeFile.Dir = InitSettings.Problems;
-                writeFile.AppendToFile(String.Format("Asin\tSku\tPrice\tNewPrice\tMinPrice\tMaxPrice\tTheirMinPrice\tTheirMaxPrice") + textBody, fileName);
+                writeFile.AppendToFile("Asin\tSku\tPrice\tNewPrice\tMinPrice\tMaxPrice\tTheirMinPrice\tTheirMaxPrice" + textBody, fileName);
             }
             else
             {
                 writeFile.Drive = InitSettings.Drive;
                 writeFile.ArchiveDirectory = InitSettings.Outputarchive;
                 writeFile.Dir = InitSettings.Problems;
-                writeFile.AppendToFile(String.Format("Sku\tASIN\tUPC\tPrice\tMapPrice\tMinPrice\tMaxPrice") + textBody, fileName);
+                writeFile.AppendToFile("Sku\tASIN\tUPC\tPrice\tMapPrice\tMinPrice\tMaxPrice" + textBody, fileName);
             }
         }
 
@@ -891,11 +887,11 @@ namespace EvlaTor
 
             if (IncludeQuantity)
             {
-                theFile.Append(String.Format("sku\tprice\tquantity"));
+                theFile.Append("sku\tprice\tquantity");
             }
             else
             {
-                theFile.Append(String.Format("sku\tprice"));
+                theFile.Append("sku\tprice");
             }
 
             foreach (SkuPrices skuPrice in skuPrices)
@@ -1000,7 +996,7 @@ namespace EvlaTor
 
         private MyPrice BuildMyPriceTable(string xmlString)
         {
-            XmlReader reader = XmlReader.Create(new StringReader(xmlString.ToString()));
+            XmlReader reader = XmlReader.Create(new StringReader(xmlString));
             myprice = new MyPrice();
             string readerName = string.Empty;
             string readerValue = string.Empty;
@@ -1138,7 +1134,7 @@ namespace EvlaTor
         {
             tables.Clear();
 
-            using (SqlConnection sqlConn = new SqlConnection(Mox))
+            using (SqlConnection sqlConn = new SqlConnection(connString))
             {
                 long inum = 0;
                 decimal dnum = 0.0M;
@@ -1235,7 +1231,7 @@ namespace EvlaTor
 
             // Computing the MD5 reads the stream to its end, so Position is reset before the feed
             // is sent.
-            request.FeedContent = System.IO.File.Open(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+            request.FeedContent = File.Open(fileName, FileMode.Open, FileAccess.Read);
             request.ContentMD5 = MarketplaceWebServiceClient.CalculateContentMD5(request.FeedContent);
             request.FeedContent.Position = 0;
             request.FeedType = "_POST_FLAT_FILE_PRICEANDQUANTITYONLY_UPDATE_DATA_";
@@ -1275,7 +1271,6 @@ namespace EvlaTor
             config.ServiceURL = serviceURL;
 
             var request = new GetCompetitivePricingForASINRequest();
-            var response = new GetCompetitivePricingForASINResponse();
 
             MarketplaceWebServiceProductsClient webProduct = new MarketplaceWebServiceProductsClient(applicationName,
                 applicationVersion, InitSettings.AccessKeyId, InitSettings.SecretAccessKey, config);
@@ -1288,7 +1283,7 @@ namespace EvlaTor
             var xmlReturned = string.Empty;
             try
             {
-                response = webProduct.GetCompetitivePricingForASIN(request);
+                var response = webProduct.GetCompetitivePricingForASIN(request);
                 xmlReturned = response.ToXML();
                 tempDoc = xmlReturned;
             }
@@ -1306,7 +1301,6 @@ namespace EvlaTor
             config.ServiceURL = serviceURL;
 
             var request = new GetLowestOfferListingsForASINRequest();
-            var response = new GetLowestOfferListingsForASINResponse();
 
             MarketplaceWebServiceProductsClient webProductsClient = new MarketplaceWebServiceProductsClient(
                 applicationName, applicationVersion, InitSettings.AccessKeyId, InitSettings.SecretAccessKey, config);
@@ -1322,18 +1316,18 @@ namespace EvlaTor
 
             try
             {
-                var response2 = webProductsClient.GetLowestOfferListingsForASIN(request);
+                var response = webProductsClient.GetLowestOfferListingsForASIN(request);
 
-                xmlReturned = response2.ToXML();
+                xmlReturned = response.ToXML();
                 tempDoc = xmlReturned;
-                string requestId = response2.ResponseHeaderMetadata.RequestId;
-                string responseTimestamp = response2.ResponseHeaderMetadata.Timestamp;
+                string requestId = response.ResponseHeaderMetadata.RequestId;
+                string responseTimestamp = response.ResponseHeaderMetadata.Timestamp;
 
 
                 // These quota headers are what SetTimers reads to pace calls.
-                _LowestOfferState.QuotaRemaining = response2.ResponseHeaderMetadata.QuotaRemaining.Value;
-                _LowestOfferState.QuotaMax = response2.ResponseHeaderMetadata.QuotaMax.Value;
-                _LowestOfferState.QuotaResetsAt = response2.ResponseHeaderMetadata.QuotaResetsAt.Value;
+                _LowestOfferState.QuotaRemaining = response.ResponseHeaderMetadata.QuotaRemaining.Value;
+                _LowestOfferState.QuotaMax = response.ResponseHeaderMetadata.QuotaMax.Value;
+                _LowestOfferState.QuotaResetsAt = response.ResponseHeaderMetadata.QuotaResetsAt.Value;
 
             }
             catch (Exception e)
@@ -1383,14 +1377,10 @@ namespace EvlaTor
             MarketplaceWebServiceProductsConfig config = new MarketplaceWebServiceProductsConfig();
             config.ServiceURL = serviceURL;
 
-            var webProduct = new MarketplaceWebServiceProductsClient(applicationName, applicationVersion,
-                InitSettings.AccessKeyId, InitSettings.SecretAccessKey, config);
-
             GetMyPriceForASINRequest request = new GetMyPriceForASINRequest();
             request.SellerId = InitSettings.MerchantId;
             request.MWSAuthToken = MWSAuthToken;
             request.MarketplaceId = InitSettings.MarketplaceId;
-            SellerSKUListType sellerSKUList = new SellerSKUListType();
             request.ASINList = asinList;
 
             var xmlReturned = string.Empty;

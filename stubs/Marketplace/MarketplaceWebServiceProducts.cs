@@ -110,10 +110,6 @@ namespace MarketplaceWebServiceProducts.Model
         public List<string> ASIN { get; set; } = new List<string>();
     }
 
-    public class SellerSKUListType
-    {
-    }
-
     public class ResponseHeaderMetadata
     {
         public string RequestId { get; set; }
