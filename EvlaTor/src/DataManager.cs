@@ -14,7 +14,7 @@ namespace EvlaTor
     public class DataManager
     {
         Properties.Settings sd = new Properties.Settings();
-        string Mox = InitSettings.ConnString;
+        string connString = InitSettings.ConnString;
 
         #region SelectPricerFile
 
@@ -24,12 +24,11 @@ namespace EvlaTor
         public List<Tables> SelectPricerFile(string MerchantId)
         {
             List<Tables> tables = new List<Tables>();
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
                 conn.Open();
-                string sql = "SelectAllPricerFile";
-                comm.CommandText =   sql;
+                comm.CommandText = "SelectAllPricerFile";
                 comm.Parameters.Add("@MerchantId", SqlDbType.NVarChar, 100).Value = MerchantId;
                 comm.CommandType = CommandType.StoredProcedure;
                 SqlDataReader reader = comm.ExecuteReader();
@@ -37,13 +36,13 @@ namespace EvlaTor
                 // succeeds, so a failed parse leaves the Tables default (0, or DateTime.MinValue),
                 // not the previous row's value.
                 Int64 tryId64 = 0;
-                int tryId32 = 0;
+                int quantity = 0;
                 decimal decValue = 0.0m;
                 // The 100 and 200 initial values are overwritten by every TryParse, success or
                 // failure, so they never reach a record.
-                decimal defult1 = 100.0m;
-                decimal defult2 = 200.0m;
-                decimal defult0 = 0.0m;
+                decimal minPrice = 100.0m;
+                decimal maxPrice = 200.0m;
+                decimal shippingWeight = 0.0m;
                 while (reader.Read())
                 {
                     Tables table = new Tables();
@@ -64,14 +63,14 @@ namespace EvlaTor
 
                     // Parsing the text form uses the current culture, so a decimal separator that
                     // differs from the culture's can fail the parse and leave the price at 0.
-                    if (decimal.TryParse(reader["MinPrice"].ToString(), out defult1))
+                    if (decimal.TryParse(reader["MinPrice"].ToString(), out minPrice))
                     {
-                        table.MinPrice = defult1;
+                        table.MinPrice = minPrice;
                     }
 
-                    if (decimal.TryParse(reader["MaxPrice"].ToString(), out defult2))
+                    if (decimal.TryParse(reader["MaxPrice"].ToString(), out maxPrice))
                     {
-                        table.MaxPrice = defult2;
+                        table.MaxPrice = maxPrice;
                     }
 
                     if (decimal.TryParse(reader["MapPrice"].ToString(), out decValue))
@@ -79,17 +78,17 @@ namespace EvlaTor
                         table.MapPrice = decValue;
                     }
 
-                    if (int.TryParse(reader["Quantity"].ToString(), out tryId32))
+                    if (int.TryParse(reader["Quantity"].ToString(), out quantity))
                     {
-                        table.Quantity = tryId32;
+                        table.Quantity = quantity;
                     }
 
 
                     table.SellingVenue = reader["SellingVenue"].ToString();
 
-                    if (decimal.TryParse(reader["ShippingWeight"].ToString(), out defult0))
+                    if (decimal.TryParse(reader["ShippingWeight"].ToString(), out shippingWeight))
                     {
-                        table.ShippingWeight = defult0;
+                        table.ShippingWeight = shippingWeight;
                     }
 
 
@@ -135,7 +134,7 @@ namespace EvlaTor
         public Int64 SelectPricerFileCount(string MerchantId)
         {
             Int64 Id = 0;
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
                 conn.Open();
@@ -165,7 +164,7 @@ namespace EvlaTor
         public Int64 InsertPricerFile(string MerchantId, string SKU, string ASIN, string UPC, decimal MinPrice, decimal MaxPrice, decimal Map, int Quantity, string SellingVenue)
         {
             Int64 Id = 0;
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -200,7 +199,7 @@ namespace EvlaTor
         public Int64 InsertPricerFile(Tables table)
         {
             Int64 Id = 0;
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -240,7 +239,7 @@ namespace EvlaTor
         /// </summary>
         public void UpdateByManyPricerFileEditor(Tables table)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -279,7 +278,7 @@ namespace EvlaTor
         /// </summary>
         public void UpdateMWSEndPoints(int id)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -304,7 +303,7 @@ namespace EvlaTor
         {
             int ID = 0;
 
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -334,7 +333,7 @@ namespace EvlaTor
 
         public void DeletePricerFilebyId(Int64 Id)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -356,7 +355,7 @@ namespace EvlaTor
         /// </summary>
         void DeletePricerFile()
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -380,7 +379,7 @@ namespace EvlaTor
         /// </summary>
         public void UpdateByManyPricerFile(Tables table)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -414,13 +413,12 @@ namespace EvlaTor
         /// </summary>
         public void UpdatePricerFileById(Int64 Id, string MerchantId, decimal Price, decimal TheirMinPrice, decimal TheirMaxPrice, int competitorCount)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
                 conn.Open();
-                string sql = "UpdatePricerFileById";
-                comm.CommandText = sql;
+                comm.CommandText = "UpdatePricerFileById";
                 comm.CommandType = CommandType.StoredProcedure;
                 comm.Parameters.Add("@ID", SqlDbType.BigInt).Value = Id;
                 comm.Parameters.Add("@MerchantId", SqlDbType.NVarChar, 100).Value = MerchantId;
@@ -438,7 +436,7 @@ namespace EvlaTor
 
         public void UpdateInActivePricerFileById(Int64 Id)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -454,7 +452,7 @@ namespace EvlaTor
 
         public void UpdateActivePricerFileById(Int64 Id)
         {
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
 
@@ -482,7 +480,7 @@ namespace EvlaTor
         {
             bool exist = false;
 
-            using (SqlConnection conn = new SqlConnection(Mox))
+            using (SqlConnection conn = new SqlConnection(connString))
             {
                 SqlCommand comm = conn.CreateCommand();
                 conn.Open();
