@@ -35,67 +35,67 @@ namespace EvlaTor
                 nullCount++;
                 return;
             }
-            short int16Value1;
+            short int16Value;
             // Counts nest: "5" raises the int16, int32, int64, single, decimal, double and byte
             // counters, and also char since it is one character.
-            if (Int16.TryParse(z.ToString(), out int16Value1))
+            if (Int16.TryParse(z, out int16Value))
 
             {
                 int16Count++;
 
             }
-            int int16Value2;
-            if (Int32.TryParse(z.ToString(), out int16Value2))
+            int int32Value;
+            if (Int32.TryParse(z, out int32Value))
             {
                 int32Count++;
 
             }
-            long int64Value12;
-            if (Int64.TryParse(z.ToString(), out int64Value12))
+            long int64Value;
+            if (Int64.TryParse(z, out int64Value))
 
             {
                 int64Count++;
 
             }
 
-            float byteValue5;
-            if (Single.TryParse(z.ToString(), out byteValue5))
+            float singleValue;
+            if (Single.TryParse(z, out singleValue))
             {
                 singleCount++;
 
             }
 
-            decimal int64Value2;
-            if (Decimal.TryParse(z.ToString(), out int64Value2))
+            decimal decimalValue;
+            if (Decimal.TryParse(z, out decimalValue))
             {
                 decimalCount++;
 
             }
 
-            double doubleValue2;
-            if (Double.TryParse(z.ToString(), out doubleValue2))
+            double doubleValue;
+            if (Double.TryParse(z, out doubleValue))
             {
                 doubleCount++;
 
             }
 
 
-            byte byteValue3;
-            if (Byte.TryParse(z.ToString(), out byteValue3))
+            byte byteValue;
+            if (Byte.TryParse(z, out byteValue))
             {
                 bytebbCount++;
 
             }
 
             bool boolValue;
-            if (Boolean.TryParse(z.ToString(), out boolValue))
+            if (Boolean.TryParse(z, out boolValue))
             {
                 boolCount++;
 
             }
 
-            DateTime posted;
-            if (DateTime.TryParse(z.ToString(), out posted))
+            DateTime dateTimeValue;
+            if (DateTime.TryParse(z, out dateTimeValue))
             {
                 dateTimeCount++;
 
@@ -103,7 +103,7 @@ namespace EvlaTor
             }
 
             Char charValue;
-            if (Char.TryParse(z.ToString(), out charValue))
+            if (Char.TryParse(z, out charValue))
             {
                 charbbCount++;
 
