@@ -13,7 +13,7 @@ namespace EvlaTor
         {
             // The clock is read once, so the date, time and seconds parts agree.
             DateTime now = DateTime.Now;
-            string newFileName = (now.ToShortDateString().ToString() + "_" + now.ToLongTimeString().ToString() + "_" + now.TimeOfDay.Seconds.ToString() + "_" + fileName).Replace("/", "").Replace(" ", "").Replace(":", "");
+            string newFileName = (now.ToShortDateString() + "_" + now.ToLongTimeString() + "_" + now.TimeOfDay.Seconds.ToString() + "_" + fileName).Replace("/", "").Replace(" ", "").Replace(":", "");
 
             return newFileName;
         }

@@ -39,10 +39,10 @@ namespace EvlaTor
 
 
         /// <summary>
-        /// Parses the snippit between any two tags into a single xml block
+        /// Parses the snippet between the Start and End positions
         /// </summary>
-        /// <param name="xmlDoc">valid Safe value</param>
-        /// <param name="tag">valid export value</param>
+        /// <param name="xmlDoc">xml document to search</param>
+        /// <param name="tag">tag whose text is parsed</param>
         /// <returns></returns>
         public static string MarkTag(string xmlDoc, string tag)
         {
@@ -73,7 +73,7 @@ namespace EvlaTor
                     string RequestId = ParseSnippet.ParsePageSnippet(xmlDoc, "RequestId");
                     if (ASIN.Equals("na"))
                     {
-                        Logger.WriteToLog("Requestid: " + RequestId + " Tag: " + tag + " Asin: " + ASIN + " xmlDoc: " + xmlDoc.Length.ToString() + " \r\nxmlDoc: " + xmlDoc.ToString());
+                        Logger.WriteToLog("Requestid: " + RequestId + " Tag: " + tag + " Asin: " + ASIN + " xmlDoc: " + xmlDoc.Length.ToString() + " \r\nxmlDoc: " + xmlDoc);
                     }
                     else
                     {
@@ -85,8 +85,8 @@ namespace EvlaTor
             return ParseSnippet.ParsePageSnippet(value, tag);
         }
 
-        /// <param name="xmlDoc">valid export docuemnt</param>
-        /// <param name="tag">unique to the export file</param>
+        /// <param name="xmlDoc">xml document to search</param>
+        /// <param name="tag">tag text to find</param>
         /// <returns></returns>
         public static int TagIndex(string xmlDoc, string tag)
         {
@@ -99,7 +99,7 @@ namespace EvlaTor
             return start;
         }
 
-        /// <param name="tag">valid</param>
+        /// <param name="tag">tag name, without brackets</param>
         /// <returns></returns>
         public static int TagLength(string tag)
         {

@@ -46,9 +46,9 @@ namespace EvlaTor
            
             // Includes the closing tag. Example: open at 10 and close at 50 give length 50 - 10 +
             // 21 = 61.
-            string holdthis = section.Substring(start, end - start + TagLowestOfferListingClose.Length );
-            len = holdthis.Length;
-            return holdthis;
+            string listing = section.Substring(start, end - start + TagLowestOfferListingClose.Length );
+            len = listing.Length;
+            return listing;
  
         }
 

@@ -17,10 +17,9 @@ namespace EvlaTor
 
         public List<TheirPrice> ProcessXml(string xmlDoc)
         {
-            string mod = FindSnippet.MarkTag(xmlDoc,"ShipsDomestically");
+            FindSnippet.MarkTag(xmlDoc,"ShipsDomestically");
             //find the offerings
 
-            int ctr = 0;
             int start = 0;
             int end = 0;
             string TagLowestOfferListingBegin = "<LowestOfferListing>";
@@ -93,7 +92,6 @@ namespace EvlaTor
                 xmlDoc = xmlDoc.Substring(end + TagLowestOfferListingClose.Length - 1, (xmlDoc.Length - end - TagLowestOfferListingClose.Length + 1));
 
                 
-                ctr++;
             }
             return offers;
         }

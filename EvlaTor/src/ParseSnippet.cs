@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace EvlaTor
@@ -16,18 +15,17 @@ namespace EvlaTor
             string tagTwo = "</" + tag + ">";
 
             string found = "";
-            StringBuilder sb = new StringBuilder();
 
             // Tags are escaped, so they match literally. Lazy matching with Singleline takes the
             // first, shortest span, even across newlines.
-            Regex r = new Regex(Regex.Escape(tagOne.ToString().Trim())
-               + "(?<match>.*?)" + Regex.Escape(tagTwo.ToString().Trim()),
+            Regex r = new Regex(Regex.Escape(tagOne.Trim())
+               + "(?<match>.*?)" + Regex.Escape(tagTwo.Trim()),
                RegexOptions.IgnoreCase | RegexOptions.Singleline);
             Match m = r.Match(snippet);
             if (m.Success)
             {
                 // Trims the match and removes every "$", so "$12.50" gives "12.50".
-                found = m.Groups["match"].Value.ToString().Trim().Replace("$","").ToString();
+                found = m.Groups["match"].Value.Trim().Replace("$","");
             }
             else
             {
@@ -42,19 +40,15 @@ namespace EvlaTor
         /// </summary>
         public static string ParsePageSnippet(string snippet, string tagStart, string tagEnd)
         {
-            string tagOne = tagStart;
-            string tagTwo = tagEnd;
-
             string found = "";
-            StringBuilder sb = new StringBuilder();
 
-            Regex r = new Regex(Regex.Escape(tagOne.ToString().Trim())
-               + "(?<match>.*?)" + Regex.Escape(tagTwo.ToString().Trim()),
+            Regex r = new Regex(Regex.Escape(tagStart.Trim())
+               + "(?<match>.*?)" + Regex.Escape(tagEnd.Trim()),
                RegexOptions.IgnoreCase | RegexOptions.Singleline);
             Match m = r.Match(snippet);
             if (m.Success)
             {
-                found = m.Groups["match"].Value.ToString().Trim().Replace("$", "").ToString();
+                found = m.Groups["match"].Value.Trim().Replace("$", "");
             }
             else
             {
