@@ -18,7 +18,7 @@ namespace MelreLio
         /// <summary>
         /// Both USE builders share this buffer and clear it before each use.
         /// </summary>
-        StringBuilder querie = new StringBuilder();
+        StringBuilder useQuery = new StringBuilder();
         private string message;
 
         public string Message
@@ -41,16 +41,16 @@ namespace MelreLio
 
         public string UseMasterQuery()
         {
-            querie.Clear();
-            querie.Append("USE master;");
-            return querie.ToString();
+            useQuery.Clear();
+            useQuery.Append("USE master;");
+            return useQuery.ToString();
         }
 
         public string UseMelreLio()
         {
-            querie.Clear();
-            querie.Append("USE MelreLio;");
-            return querie.ToString();
+            useQuery.Clear();
+            useQuery.Append("USE MelreLio;");
+            return useQuery.ToString();
         }
 
         public bool CheckDataBase(string connString)
@@ -185,7 +185,7 @@ namespace MelreLio
                     // gives "GetPrice".
                     var objName = files[k].Name.Split('.');
 
-                    if (CheckProcExist(connString, objName[0].ToString()))
+                    if (CheckProcExist(connString, objName[0]))
                     {
                         isValid = true;
                         i++;
