@@ -12,6 +12,7 @@ using MarketplaceWebService;
 using MarketplaceWebService.Model;
 using MarketplaceWebServiceProducts;
 using MarketplaceWebServiceProducts.Model;
+
 namespace EvlaTor
 {
     public class PriceManager : InitSettings
